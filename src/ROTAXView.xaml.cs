@@ -1,0 +1,50 @@
+using System;
+
+namespace RATX3.Views
+{
+	/// <summary>
+	/// Interaction logic for ROTAXView.xaml
+	/// </summary>
+	public partial class ROTAXView
+	{
+		/// <summary>
+		/// The page starts in the other language's strings and with the default image, and is
+		/// updated only by the two subscriptions below.
+		/// </summary>
+		public ROTAXView()
+		{
+			InitializeComponent();
+			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
+
+			ApplyLocalization();
+
+			// Model type 2 shows the SE image and every other value shows the standard one. The
+			// XAML starts the SE image hidden, so the standard image shows until the first change.
+			RatX3Interface.Instance.TypeIdChanged += (sender, args) =>
+			{
+				if (RatX3Interface.Instance.TypeId == 2)
+				{
+					w_liftImage.Visibility = System.Windows.Visibility.Hidden;
+					w_liftImageSE.Visibility = System.Windows.Visibility.Visible;
+				}
+				else
+				{
+					w_liftImage.Visibility = System.Windows.Visibility.Visible;
+					w_liftImageSE.Visibility = System.Windows.Visibility.Hidden;
+				}
+			};
+		}
+
+		private void ApplyLocalization()
+		{
+			TextBlock_Line1.Text = Pr0fileEditorForms.Localize.Rotax.ToUpper();
+			TextBlock_Line2.Text = Pr0fileEditorForms.Localize.CommonSettings.ToUpper();
+			TextBlock_Line3.Text = Pr0fileEditorForms.Localize.Rotax_Description;
+		}
+
+		private void Event_LanguageChanged(Saitek.CustomArgs.NoArgs argument)
+		{
+			ApplyLocalization();
+		}
+	}
+}

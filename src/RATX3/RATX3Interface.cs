@@ -987,6 +987,12 @@ namespace RATX3
                     {
                         this.GetProfileData((byte)profileSlot);
                     }
+
+                    byte typeId;
+                    if (this.GetTypeId(out typeId))
+                    {
+                        this.TypeId = typeId;
+                    }
                 }
                 catch
                 {

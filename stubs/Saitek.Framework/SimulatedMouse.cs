@@ -160,17 +160,13 @@ namespace SimulatedDevices
 
                 byte checkSum = CheckSum(data, 0, data.Length);
                 this.Reply(0x0c, 0xb0, report[0], report[2], report[3], checkSum);
-                if (checkSum == report[3])
+                if (checkSum == report[3] && report[0] == 0x04)
                 {
-                    byte[][] store = (report[0] == 0x05) ? this.Blocks : this.Names;
-                    if (report[0] == 0x04)
-                    {
-                        this.Macros[report[2]] = data;
-                    }
-                    else
-                    {
-                        store[report[2]] = data;
-                    }
+                    this.Macros[report[2]] = data;
+                }
+                else if (checkSum == report[3])
+                {
+                    ((report[0] == 0x05) ? this.Blocks : this.Names)[report[2]] = data;
                 }
 
                 return true;

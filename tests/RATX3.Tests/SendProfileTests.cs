@@ -49,6 +49,23 @@ namespace RATX3.Tests
         }
 
         [Fact]
+        public void SendKeepsTheSettingsForTheNextStart()
+        {
+            this.Settings.SensorData.Rotax.Angle = -10;
+            this.Settings.SensorData.LiftHeight.Value = LiftHeight.Distance.Plus3;
+            this.Settings.PrecisionAim.Value = new DpiValue(400, 800);
+            this.Settings.LedEffect.Speed = 70000;
+            this.Settings.FeatureMap.SetFeatureAssignment(FeatureMapping.Id.DpiStageIncrease, 7);
+
+            this.Send("Office", string.Empty);
+
+            SensorSettings next = new SensorSettings();
+            Assert.Equal(-10, next.SensorData.Rotax.Angle);
+            Assert.Equal(7, next.FeatureMap.GetFeatureAssignment(FeatureMapping.Id.DpiStageIncrease));
+            Assert.Equal(this.Settings.ToFeatureBlock(), next.ToFeatureBlock());
+        }
+
+        [Fact]
         public void KeyboardCommandBecomesAKeyboardEntryAndRevertsWhenUnassigned()
         {
             this.Send("Office", CtrlC + string.Format(AssignBack, "copy"));

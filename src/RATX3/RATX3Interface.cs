@@ -922,6 +922,7 @@ namespace RATX3
         public override void ResetToFactoryDefaults()
         {
             this.m_sensorSettings.ResetToDefaults();
+            this.m_sensorSettings.SaveProfileSettings();
             this.FireFactoryReset();
 
             for (byte index = 0; index < this.ProfileSlotCount; index++)

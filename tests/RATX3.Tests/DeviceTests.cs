@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using RATX3.Pages.Programming.PMW3389;
 using RATX3.ViewModels;
 using Saitek.Devices;
 using Saitek.Devices.Sensors.PMW3389;
@@ -132,11 +133,15 @@ namespace RATX3.Tests
             this.X3.SetProfileName(4, "Game");
             this.Settings.SensorData.Rotax.Angle = 20;
             this.X3.SetRotax();
+            this.Settings.SaveProfileSettings();
 
             this.X3.ResetToFactoryDefaults();
 
             Assert.True(fired);
             Assert.Equal(0, this.Settings.SensorData.Rotax.Angle);
+            SensorSettings factory = new SensorSettings();
+            factory.ResetToDefaults();
+            Assert.Equal(factory.ToFeatureBlock(), new SensorSettings().ToFeatureBlock());
             Assert.All(this.Mouse.Names, name => Assert.All(name, b => Assert.Equal(0, b)));
             Assert.All(this.Mouse.Blocks, block => Assert.Equal(SimulatedMouse.FactoryBlock(), block));
             this.Mouse.Blocks[0][7] = 0x21;

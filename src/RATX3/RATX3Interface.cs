@@ -968,9 +968,9 @@ namespace RATX3
         }
 
         /// <summary>
-        /// Only the profile interface starts the input listener and fills the cache for all 10
-        /// device slots. Failures are swallowed, and slots still uncached are read again on first
-        /// use.
+        /// Only the profile interface starts the input listener, in place of the one of an earlier
+        /// arrival, and fills the cache for all 10 device slots. Failures are swallowed, and slots
+        /// still uncached are read again on first use.
         /// </summary>
         protected override void Event_OnDeviceAdded(object sender, DeviceChangeEventArgs e)
         {
@@ -980,6 +980,12 @@ namespace RATX3
             {
                 try
                 {
+                    if (this.m_rawInputDevice != null)
+                    {
+                        this.m_rawInputDevice.HidDataReceived -= this.Event_HidDataReceived;
+                        this.m_rawInputDevice.Dispose();
+                    }
+
                     this.m_rawInputDevice = new RawInputDevice(e.Device.LinkName);
                     this.m_rawInputDevice.HidDataReceived += this.Event_HidDataReceived;
                     this.m_rawInputDevice.StartListenInput();

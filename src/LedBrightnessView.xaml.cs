@@ -12,8 +12,8 @@ namespace RATX3.Views
 		public LedBrightnessView()
 		{
 			InitializeComponent();
-			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
 			ApplyLocalization();
+			PageEvents.ListenWhileShown(this, Event_LanguageChanged, null);
 		}
 
 		/// <summary>

@@ -11,9 +11,8 @@ namespace RATX3.Views
 		public MouseResponseView()
 		{
 			InitializeComponent();
-			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
 			ApplyLocalization();
-			RatX3Interface.Instance.TypeIdChanged += (sender, args) =>
+			System.EventHandler typeIdChanged = (sender, args) =>
 			{
 				if (RatX3Interface.Instance.TypeId == 2)
 				{
@@ -26,6 +25,7 @@ namespace RATX3.Views
 					w_liftImageSE.Visibility = System.Windows.Visibility.Hidden;
 				}
 			};
+			PageEvents.ListenWhileShown(this, Event_LanguageChanged, typeIdChanged);
 		}
 
 		/// <summary>

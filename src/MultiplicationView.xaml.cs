@@ -9,13 +9,13 @@ namespace RATX3.Views
 	public partial class MultiplicationView
 	{
 		/// <summary>
-		/// These labels are set only when the language changes. Until then the XAML defaults are
-		/// shown and the DPI label stays empty.
+		/// These labels are set at construction and again when the language changes.
 		/// </summary>
 		public MultiplicationView()
 		{
 			InitializeComponent();
-			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
+			Event_LanguageChanged(null);
+			PageEvents.ListenWhileShown(this, Event_LanguageChanged, null);
 		}
 
 		public ushort Multiplication

@@ -8,11 +8,10 @@ namespace RATX3.Views
 		public PollRateView()
 		{
 			InitializeComponent();
-			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
 			ApplyLocalization();
 			// The same type-2 rule as on the other pages decides between the SE and standard
 			// images.
-			RatX3Interface.Instance.TypeIdChanged += (sender, args) =>
+			System.EventHandler typeIdChanged = (sender, args) =>
 			{
 				if (RatX3Interface.Instance.TypeId == 2)
 				{
@@ -25,6 +24,7 @@ namespace RATX3.Views
 					w_liftImageSE.Visibility = System.Windows.Visibility.Hidden;
 				}
 			};
+			PageEvents.ListenWhileShown(this, Event_LanguageChanged, typeIdChanged);
 		}
 
 		private void ApplyLocalization()

@@ -9,18 +9,17 @@ namespace RATX3.Views
 	{
 		/// <summary>
 		/// The page starts in the other language's strings and with the default image, and is
-		/// updated only by the two subscriptions below.
+		/// updated, while it is shown, only by the two handlers below.
 		/// </summary>
 		public ROTAXView()
 		{
 			InitializeComponent();
-			Saitek.ProfileEvents.EventsInstance.Events.LanguageChanged.Register(Event_LanguageChanged);
 
 			ApplyLocalization();
 
 			// Model type 2 shows the SE image and every other value shows the standard one. The
-			// XAML starts the SE image hidden, so the standard image shows until the first change.
-			RatX3Interface.Instance.TypeIdChanged += (sender, args) =>
+			// XAML starts the SE image hidden, so the standard image shows until the page is shown.
+			EventHandler typeIdChanged = (sender, args) =>
 			{
 				if (RatX3Interface.Instance.TypeId == 2)
 				{
@@ -33,6 +32,7 @@ namespace RATX3.Views
 					w_liftImageSE.Visibility = System.Windows.Visibility.Hidden;
 				}
 			};
+			PageEvents.ListenWhileShown(this, Event_LanguageChanged, typeIdChanged);
 		}
 
 		private void ApplyLocalization()

@@ -35,6 +35,11 @@ namespace Saitek.ProfileEvents
             this.handlers.Add(handler);
         }
 
+        public void Unregister(Action<T> handler)
+        {
+            this.handlers.Remove(handler);
+        }
+
         public void Raise(T argument)
         {
             foreach (Action<T> handler in this.handlers.ToArray())

@@ -111,7 +111,7 @@ namespace RATX3
         /// Indexed by device slot numbering, the same numbering sent in read and write requests. A
         /// null entry means the slot has not been read yet.
         /// </summary>
-        private List<byte>[] m_profileData = new List<byte>[10];
+        private List<byte>[] m_profileData = new List<byte>[NUMBER_OF_PROFILE_SLOTS];
 
         /// <summary>
         /// Holds the device numbering, not the UI numbering, because it indexes m_profileData and
@@ -1389,7 +1389,7 @@ namespace RATX3
 
                 // Advances for Undefined positions too, keeping entries aligned with
                 // m_buttonIdMap.
-                index += 5;
+                index += BUTTON_LENGTH;
             }
 
             return assignedButtonIds;
@@ -1639,7 +1639,7 @@ namespace RATX3
                             assignedButtonIds.Add(buttonId);
                         }
 
-                        featureButtonIndex += 5;
+                        featureButtonIndex += BUTTON_LENGTH;
                     }
                 }
                 else
@@ -1674,8 +1674,6 @@ namespace RATX3
         /// </summary>
         private int getButtonAddr(int buttonId)
         {
-            int buttonFLocalAddr = RatX3Interface.INDEX_BUTTON;
-
             buttonId = buttonId + 1;
             if (buttonId >= 4)
             {
@@ -1685,9 +1683,7 @@ namespace RATX3
                 buttonId += 1;
             }
 
-            buttonFLocalAddr = RatX3Interface.INDEX_BUTTON + (buttonId * 5);
-
-            return buttonFLocalAddr;
+            return RatX3Interface.INDEX_BUTTON + (buttonId * RatX3Interface.BUTTON_LENGTH);
         }
 
         /// <summary>
@@ -1714,10 +1710,10 @@ namespace RATX3
             {
                 if (buttonId != ButtonId.Undefined)
                 {
-                    Array.Copy(functionCodeByteMap[buttonId], 0, profileData, index, 5);
+                    Array.Copy(functionCodeByteMap[buttonId], 0, profileData, index, BUTTON_LENGTH);
                 }
 
-                index += 5;
+                index += BUTTON_LENGTH;
             }
         }
 

@@ -117,7 +117,7 @@ namespace RATX3
         /// Holds the device numbering, not the UI numbering, because it indexes m_profileData and
         /// m_selectedDpiLevel directly.
         /// </summary>
-        private byte m_selectedProfleSlot;
+        private byte m_selectedProfileSlot;
 
         /// <summary>
         /// One entry per device slot. 0xff means no level has been reported since start or reset.
@@ -416,7 +416,7 @@ namespace RATX3
                                 // The caller gets UI numbering, while the field keeps the raw
                                 // device slot.
                                 profileSlot = RatX3Interface.ConvertProfileSlotFromDevice(selectedProfile[2]);
-                                this.m_selectedProfleSlot = selectedProfile[2];
+                                this.m_selectedProfileSlot = selectedProfile[2];
                                 success = true;
                             }
                             else
@@ -453,7 +453,7 @@ namespace RATX3
 
                     if (this.ProfileDevice.SetFeature(setSelectedProfileRequest) == 0)
                     {
-                        this.m_selectedProfleSlot = profileSlot;
+                        this.m_selectedProfileSlot = profileSlot;
                         success = true;
                     }
                 }
@@ -591,7 +591,7 @@ namespace RATX3
         /// </summary>
         public byte[] GetCurrentProfileData()
         {
-            return this.GetProfileData(this.m_selectedProfleSlot);
+            return this.GetProfileData(this.m_selectedProfileSlot);
         }
 
         /// <summary>
@@ -1033,7 +1033,7 @@ namespace RATX3
             if (e.Data[0] == 0x03 && e.Data[1] == 0xa3)
             {
                 // Stored under the device-numbered slot, the same numbering as the cache.
-                this.m_selectedDpiLevel[this.m_selectedProfleSlot] = e.Data[2];
+                this.m_selectedDpiLevel[this.m_selectedProfileSlot] = e.Data[2];
             }
         }
 
@@ -1105,7 +1105,6 @@ namespace RATX3
                 // assignment reverts to the default. Entries under Undefined positions keep what
                 // the device sent.
                 this.ResetProfileDataForButton(profileData, INDEX_BUTTON);
-                const int index = INDEX_BUTTON;
 
                 // Whichever writer runs second wins the shared button entries. With ButtonFor 2 or
                 // 3, feature mapping runs second, and programmed commands on the same buttons are
@@ -1114,20 +1113,20 @@ namespace RATX3
                 if (ButtonFor == 2 || ButtonFor == 3)
                 {
                     List<ButtonId> assignedProgrammingButtonIds =
-                       this.UpdateProfileDataForButton(profileData, index, storedProfile);
+                       this.UpdateProfileDataForButton(profileData, INDEX_BUTTON, storedProfile);
 
                     List<ButtonId> assignedFeatureMappingButtonIds =
-                        this.UpdateProfileDataForFeatureMapping(profileData, index);
+                        this.UpdateProfileDataForFeatureMapping(profileData, INDEX_BUTTON);
 
                     this.UpdateProgrammingPage(assignedProgrammingButtonIds, assignedFeatureMappingButtonIds);
                 }
                 else
                 {
                     List<ButtonId> assignedFeatureMappingButtonIds =
-                        this.UpdateProfileDataForFeatureMapping(profileData, index);
+                        this.UpdateProfileDataForFeatureMapping(profileData, INDEX_BUTTON);
 
                     List<ButtonId> assignedProgrammingButtonIds =
-                       this.UpdateProfileDataForButton(profileData, index, storedProfile);
+                       this.UpdateProfileDataForButton(profileData, INDEX_BUTTON, storedProfile);
 
                     this.UpdateProfileSettingPage(assignedProgrammingButtonIds, assignedFeatureMappingButtonIds);
                 }
@@ -1575,8 +1574,7 @@ namespace RATX3
         private void UpdateProfileDataForRotax(byte[] profileData, int index)
         {
             // A negative angle wraps, so -10 is stored as 0xF6.
-            byte angle = (byte)this.m_sensorSettings.SensorData.Rotax.Angle;
-            profileData[index] = angle;
+            profileData[index] = (byte)this.m_sensorSettings.SensorData.Rotax.Angle;
         }
 
         /// <summary>
@@ -1647,14 +1645,14 @@ namespace RATX3
                     // An unassigned feature that has a default button gets FUNCTIONCODE_INVALID on
                     // that button. The stage increase and decrease features have no default
                     // button, so nothing is written for them.
-                    Dictionary<FeatureMapping.Id, ButtonId> featureButtonIdByteMap = new Dictionary<FeatureMapping.Id, ButtonId>()
+                    Dictionary<FeatureMapping.Id, ButtonId> featureDefaultButtonIdMap = new Dictionary<FeatureMapping.Id, ButtonId>()
                     {
                         { FeatureMapping.Id.DpiCycling, ButtonId.DPICycleButton },
                         { FeatureMapping.Id.DpiStageIncrease, ButtonId.UnSelected },
                         { FeatureMapping.Id.DpiStageDecrease, ButtonId.UnSelected },
                         { FeatureMapping.Id.PrecisionAim, ButtonId.PrecisionAimButton },
                     };
-                    ButtonId featureButtonId = featureButtonIdByteMap[featureId];
+                    ButtonId featureButtonId = featureDefaultButtonIdMap[featureId];
                     if (featureButtonId != ButtonId.UnSelected)
                     {
                         int featureButtonAddr = getButtonAddr((int)featureButtonId);

@@ -8,7 +8,7 @@ namespace RATX3.Views
 	public partial class ROTAXView
 	{
 		/// <summary>
-		/// The page starts in the other language's strings and with the default image, and is
+		/// The page starts in the current language's strings and with the default image, and is
 		/// updated, while it is shown, only by the two handlers below.
 		/// </summary>
 		public ROTAXView()
